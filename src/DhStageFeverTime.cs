@@ -1,0 +1,13 @@
+namespace Zensator.DinoHatchery
+{
+    using DG.Tweening;
+    using UnityEngine;
+    using UnityEngine.UI;
+
+    public class DhStageFeverTime : DhBaseObject
+    {
+        public void Awake()
+        {
+        }
+    }
+}
