@@ -1105,7 +1105,7 @@ namespace Zensator.DinoHatchery
             TrapFrameImage.gameObject.SetActive(false);
             TrapBackImage.gameObject.SetActive(false);
             var rayPos = transform.position;
-            DhEffectManager.Instance.Add(DhEffectManager.Instance.Prefabs.Click)
+            DhEffectManager.Instance.Add<DhEffectBase>(DhEffectManager.Instance.Prefabs.Click)
                 .transform.position = new Vector3(rayPos.x, rayPos.y, 5f);
         }
 
