@@ -182,12 +182,12 @@ namespace Example
         {
             var parts = new List<string>();
             var text = go.GetComponent<Text>();
-            if (text != null) parts.Add($"\"{text.text}\"" + (text.color.a < 1f ? $" alpha {text.color.a:0.##}" : ""));
+            if (text != null) parts.Add($"\"{text.text}\"" + color(text.color));
             var image = go.GetComponent<Image>();
             if (image != null)
             {
                 if (image.sprite != null) parts.Add("sprite " + image.sprite.name);
-                if (image.color.a < 1f) parts.Add($"alpha {image.color.a:0.##}");
+                parts.Add(color(image.color));
                 if (image.fillAmount < 1f) parts.Add($"fill {image.fillAmount:0.##}");
             }
             var input = go.GetComponent<InputField>();
@@ -199,7 +199,14 @@ namespace Example
             var button = go.GetComponent<Button>();
             if (button != null && !button.interactable) parts.Add("not interactable");
             if (go.GetComponent<DhPaint>() != null) parts.Add($"y {((RectTransform)go.transform).anchoredPosition.y:0.#}");
+            parts.RemoveAll(string.IsNullOrEmpty);
             return parts.Count == 0 ? "" : ": " + string.Join(", ", parts);
+        }
+
+        private static string color(Color c)
+        {
+            var rgb = c.r == 1f && c.g == 1f && c.b == 1f ? "" : $"#{(int)(c.r * 255):X2}{(int)(c.g * 255):X2}{(int)(c.b * 255):X2}";
+            return (rgb + (c.a < 1f ? $" alpha {c.a:0.##}" : "")).Trim();
         }
 
         /// <summary>A quiz block: its glyphs read row by row, left to right, and its state.</summary>

@@ -121,6 +121,7 @@ namespace Example
             }
             lobby.LoginInfo.Id.transform.SetParent(setting.Popup_Login.transform);
             lobby.LoginInfo.Password.transform.SetParent(setting.Popup_Login.transform);
+            lobby.LoginInfo.PasswordContentType = InputField.ContentType.Password;
             lobby.LoginInfo.Password.contentType = InputField.ContentType.Password;
             lobby.SubStage.StageTitle.transform.SetParent(setting.Popup_SubStageSelect.transform);
             foreach (var info in lobby.SubStage.StageInfos)
