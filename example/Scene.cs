@@ -111,9 +111,9 @@ namespace Example
             setting.Popup_Infomation = child<DhInformation>(lobby.gameObject, "Popup_Infomation").gameObject;
             var tutorial = child<DhTutorial>(lobby.gameObject, "Popup_Tutorial");
             setting.Popup_Tutorial = tutorial.gameObject;
+            tutorial.Paint = paint;
             fill(lobby);
             fill(tutorial);
-            tutorial.Paint = paint;
             for (int i = 0; i < 4; i++)
             {
                 var block = child<DhTutorialQuizBlock>(tutorial.ControlDesc, "Block" + (i + 1));

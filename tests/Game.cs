@@ -49,7 +49,12 @@ namespace Tests
 
         public void Run(params string[] lines)
         {
-            foreach (var line in lines) Player.Run(line);
+            foreach (var line in lines)
+            {
+                var before = Output.ToString().Length;
+                Player.Run(line);
+                Assert.DoesNotMatch(@"(?m)^(no |unknown|usage)", Output.ToString().Substring(before));
+            }
         }
 
         public void Wait(float seconds) => Player.Wait(seconds);
