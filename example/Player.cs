@@ -182,7 +182,7 @@ namespace Example
         {
             var parts = new List<string>();
             var text = go.GetComponent<Text>();
-            if (text != null) parts.Add($"\"{text.text}\"" + color(text.color));
+            if (text != null) parts.AddRange(new[] { $"\"{text.text}\"", color(text.color) });
             var image = go.GetComponent<Image>();
             if (image != null)
             {

@@ -146,6 +146,7 @@ namespace Example
                 go.SetActive(false);
             }
             var egg = mainGame.EggInfo;
+            egg.EggMeshRenderer.transform.SetParent(egg.EggAnimator.transform);
             egg.EggBrokenAnimator.transform.SetParent(egg.EggBrokenRoot.transform);
             foreach (var renderer in egg.EggBrokenRenderers)
             {
