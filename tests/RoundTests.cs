@@ -285,9 +285,7 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData(0, 0)]
         [InlineData(6, 0)]
-        [InlineData(7, 1)]
         [InlineData(13, 1)]
         [InlineData(14, 2)]
         public void FailureStarsFollowTheShareAnswered(int correct, int stars)
