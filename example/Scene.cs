@@ -114,10 +114,17 @@ namespace Example
             tutorial.Paint = paint;
             fill(lobby);
             fill(tutorial);
+            var pages = Enumerable.Range(0, tutorial.transform.childCount).Select(tutorial.transform.GetChild).ToArray();
+            foreach (var page in pages.Where(p => p.gameObject != tutorial.Popup_OkCancle && p.gameObject != tutorial.Popup_TutorialEnd && p.gameObject != tutorial.Popup_GameDesc))
+            {
+                page.SetParent(tutorial.Popup_GameDesc.transform);
+            }
             for (int i = 0; i < 4; i++)
             {
                 var block = child<DhTutorialQuizBlock>(tutorial.ControlDesc, "Block" + (i + 1));
                 block.Value = new[] { 7, 3, 7, 5 }[i];
+                fill(block);
+                block.Front.AddComponent<Text>().text = new[] { "3+4", "1+2", "7", "5" }[i];
             }
             lobby.LoginInfo.Id.transform.SetParent(setting.Popup_Login.transform);
             lobby.LoginInfo.Password.transform.SetParent(setting.Popup_Login.transform);
