@@ -3,6 +3,7 @@ using Zensator.DinoHatchery;
 
 namespace Tests
 {
+    [Collection("Game")]
     public class QuestionTests
     {
         private static (DhBlockData question, DhBlockData answer) make(eQuestionType type, string text)
