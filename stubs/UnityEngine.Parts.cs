@@ -123,16 +123,11 @@ namespace UnityEngine
         public float pitch = 1f;
         public float volume = 1f;
         public bool mute;
-        public bool isPlaying;
 
         /// <summary>Every clip this source has played, in order, for whoever shows the sound.</summary>
         public readonly List<AudioClip> Played = new List<AudioClip>();
 
-        public void Play()
-        {
-            isPlaying = true;
-            Played.Add(clip);
-        }
+        public void Play() => Played.Add(clip);
 
         public void PlayOneShot(AudioClip oneShot, float volumeScale = 1f) => Played.Add(oneShot);
     }

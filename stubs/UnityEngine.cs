@@ -38,8 +38,6 @@ namespace UnityEngine
             return (T)map[original];
         }
 
-        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null);
-
         public static void Destroy(Object obj)
         {
             if (obj is not null && !obj._destroyed)
