@@ -49,6 +49,8 @@ namespace Example
             fill(option);
             option.SoundSetting.BackgroundSoundImage.sprite = option.SoundSetting.SpeakerIcons[0];
             option.SoundSetting.EffectSoundImage.sprite = option.SoundSetting.SpeakerIcons[0];
+            option.SoundSetting.BackgroundSoundImage.transform.SetParent(option.OptionGO.transform);
+            option.SoundSetting.EffectSoundImage.transform.SetParent(option.OptionGO.transform);
             child<DhFpsInfo>(rootGo, "DhFpsInfo");
 
             var sceneManager = child<JSceneManager>(rootGo, "JSceneManager");
@@ -119,6 +121,17 @@ namespace Example
             {
                 page.SetParent(tutorial.Popup_GameDesc.transform);
             }
+            foreach (var go in new[] { tutorial.Desc.gameObject, tutorial.NextDesc.gameObject, tutorial.ArrowActing })
+            {
+                go.transform.SetParent(tutorial.ControlDesc.transform);
+            }
+            tutorial.FeverText.transform.SetParent(tutorial.FeverDesc.transform);
+            tutorial.FeverGuageDesc.transform.SetParent(tutorial.FeverDesc.transform);
+            for (int i = 0; i < tutorial.ItemGOs.Length; i++)
+            {
+                tutorial.ItemTexts[i].transform.SetParent(tutorial.ItemGOs[i].transform);
+                tutorial.ItemGOs[i].transform.SetParent(tutorial.ItemDesc.transform);
+            }
             for (int i = 0; i < 4; i++)
             {
                 var block = child<DhTutorialQuizBlock>(tutorial.ControlDesc, "Block" + (i + 1));
@@ -147,6 +160,9 @@ namespace Example
             {
                 text.transform.SetParent(gui.DhScene_Result.transform);
             }
+            var result = gui.DhScene_Result.Setting;
+            result.CrownGrowImage.transform.SetParent(result.CrownRoot.transform);
+            result.SkullGrowImage.transform.SetParent(result.SkullRoot.transform);
             gui.ComboText.transform.SetParent(gui.ComboImage.transform);
             foreach (var go in new[] { gui.PausePopup, gui.HelpPopup, gui.FeverImage.gameObject, gui.FeverFever.gameObject, gui.VignettingRoot, gui.ComboImage.gameObject, gui.Paint })
             {
