@@ -258,14 +258,14 @@ namespace Zensator.DinoHatchery
                     break;
                 case eQuestionType.Df:
                     float leftDF;
-                    if (!float.TryParse(left, out leftDF))
+                    if (!float.TryParse(left, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out leftDF))
                     {
                         Debug.LogError("QuestionType: Df [" + left + "] Error!!");
                         return;
                     }
 
                     float rightDF;
-                    if (!float.TryParse(rigth, out rightDF))
+                    if (!float.TryParse(rigth, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out rightDF))
                     {
                         Debug.LogError("QuestionType: Df [" + rigth + "] Error!!");
                         return;
@@ -303,7 +303,7 @@ namespace Zensator.DinoHatchery
                         var test = DhUtil.CalculateFloat(leftDF, rightDF, separator);
                         // Rounding to two places limits the digits that appear in the answer text.
                         test = (float)System.Math.Round(test, 2);
-                        answer = test.ToString();
+                        answer = test.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
                         answerBlockData.FloatValue = (test, 0);
                     }
@@ -318,7 +318,7 @@ namespace Zensator.DinoHatchery
                         test += rnd;
                         test = (float)System.Math.Round(test, 2);
 
-                        answer = test.ToString();
+                        answer = test.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
                         answerBlockData.FloatValue = (test, 0);
                     }

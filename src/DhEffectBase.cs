@@ -214,7 +214,7 @@ namespace Zensator.DinoHatchery
 
         public virtual void Update()
         {
-            if (IsLoop)
+            if (IsLoop || _pause)
                 return;
 
             // Uses the manager's scaled delta, so slowing effects also lengthens their lifetime.
@@ -235,13 +235,21 @@ namespace Zensator.DinoHatchery
             if (_particle_systems == null)
                 return;
 
-            foreach (var ps in _particle_systems)
+            for (int i = 0; i < _particle_systems.Length; ++i)
             {
-                if (null == ps)
+                if (null == _particle_systems[i])
                     continue;
 
-                var main = ps.main;
-                main.simulationSpeed = time_scale;
+                var main = _particle_systems[i].main;
+                main.simulationSpeed = _origin_ps_simulate_speed[i] * time_scale;
+            }
+
+            if (_animators != null)
+            {
+                for (int i = 0, imax = _animators.Length; i < imax; ++i)
+                {
+                    _animators[i].speed = _origin_anim_speeds[i] * time_scale;
+                }
             }
         }
 
@@ -287,6 +295,14 @@ namespace Zensator.DinoHatchery
                     _lights[i].enabled = true;
                 }
             }
+
+            if (_trail_renderers != null)
+            {
+                for (int i = 0, imax = _trail_renderers.Length; i < imax; ++i)
+                {
+                    _trail_renderers[i].emitting = true;
+                }
+            }
         }
 
         /// <summary>
@@ -321,8 +337,7 @@ namespace Zensator.DinoHatchery
         /// </summary>
         public virtual void Continue()
         {
-            // Animators go back to their unscaled original speeds, not multiplied by TimeScale as
-            // in Play.
+            // Animators go back to their original speeds times TimeScale, as in Play.
             _pause = false;
 
             if (_particle_systems != null)
@@ -340,7 +355,7 @@ namespace Zensator.DinoHatchery
             {
                 for (int i = 0, imax = _animators.Length; i < imax; ++i)
                 {
-                    _animators[i].speed = _origin_anim_speeds[i];
+                    _animators[i].speed = _origin_anim_speeds[i] * DhEffectManager.TimeScale;
                 }
             }
         }

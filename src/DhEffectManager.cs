@@ -71,7 +71,7 @@ namespace Zensator.DinoHatchery
 
                     // The parent is set before activation, so OnEnable runs already in its new
                     // parent.
-                    effect.transform.SetParent(parent);
+                    effect.transform.SetParent(parent, false);
                     effect.gameObject.SetActive(true);
 
                     effect_pool.RemoveAt(0);
@@ -97,8 +97,10 @@ namespace Zensator.DinoHatchery
             {
                 _activeEffects.Add(prefab.name, active = new List<DhEffectBase>());
             }
-            // Active lists are never pruned on Remove. Only DestroyAll clears them.
-            active.Add(effect);
+            // Active lists are never pruned on Remove. Only DestroyAll clears them; a reused
+            // effect is listed once.
+            if (!active.Contains(effect))
+                active.Add(effect);
 
             return effect;
 

@@ -15,13 +15,13 @@ namespace Zensator.DinoHatchery {
         {
             base.Init();
             // Resets the star's scale and alpha on each reuse and replays a 0.5 s shrink-and-fade.
-            // DOKill(true) completes any tweens left from the last use.
+            // DOKill(true) first completes any tweens left from the last use.
             if (null != StarSpirteRenderer)
             {
-                StarSpirteRenderer.transform.localScale = new Vector3(0.55f, 0.55f, 0.55f);
-                StarSpirteRenderer.color = Color.white;
                 StarSpirteRenderer.transform.DOKill(true);
                 StarSpirteRenderer.DOKill(true);
+                StarSpirteRenderer.transform.localScale = new Vector3(0.55f, 0.55f, 0.55f);
+                StarSpirteRenderer.color = Color.white;
                 StarSpirteRenderer.transform.DOScale(0.01f, 0.5f);
                 StarSpirteRenderer.DOFade( 0, 0.5f);
             }

@@ -81,6 +81,7 @@ namespace Zensator.DinoHatchery
         /// </summary>
         public void OnClick_UpOrDown(bool isOn)
         {
+            _rectTransform.DOKill();
             if (isOn)
             {
                 PaintGuide.SetActive(false);

@@ -336,7 +336,7 @@ namespace Zensator.DinoHatchery
                 if (null != countDown)
                 {
                     // 最前面にする（一部のエフェクトに隠されたりしていた）
-                    countDown.transform.SetAsFirstSibling();
+                    countDown.transform.SetAsLastSibling();
 
                     var countDownCmpt = countDown.GetComponent<DhStageCountDown>();
                     if (null != countDownCmpt)

@@ -137,6 +137,7 @@ namespace Zensator.DinoHatchery
 			// Drops any flip sequence still running from a previous stage before the grid is
 			// rebuilt.
 			_updateLateActiveBlocks = null;
+			_stageQuizBlockGroupList.Clear();
 			_poppingBlockSE?.Stop();
 			_trapColorDelay = 0.0f;
 
@@ -233,8 +234,10 @@ namespace Zensator.DinoHatchery
 							var block = _blocks[index];
 							if (null == block)
 								continue;
+							// With an even column count, even rows are inverted as in the swap.
+							int parity = (0 == _prevBlockCountX % 2 && 0 == i % 2) ? index + 1 : index;
 
-							block.SetBlockColorType((_isPoppingSwap ? index % 2 : (index + 1) % 2) == 0
+							block.SetBlockColorType((_isPoppingSwap ? parity % 2 : (parity + 1) % 2) == 0
 								? DhStageQuizBlock.eBlockColorType.Fever1
 								: DhStageQuizBlock.eBlockColorType.Fever2);
 						}
@@ -253,13 +256,13 @@ namespace Zensator.DinoHatchery
 				return false;
 
 			// A quiz ends either when its answer count reaches zero or when no open, non-ice pair
-			// on the board matches.
+			// on the board matches; a board still to be built is not searched.
 			if (CurrentQuiz.AnswerCount <= 0)
 			{
 				_quizIndex++;
 				_changeBlock = true;
 			}
-			else
+			else if (!_changeBlock)
 			{
 				bool canAnswer = false;
 				foreach (var block1 in _blocks)

@@ -1045,6 +1045,7 @@ namespace Zensator.DinoHatchery
         /// </summary>
         public void SetBlockColorType(eBlockColorType colorType)
         {
+            FrameImage.DOKill();
             _changeColor = true;
             switch (colorType)
             {

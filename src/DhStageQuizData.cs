@@ -95,6 +95,8 @@ namespace Zensator.DinoHatchery
 						break;
 					}
 				}
+				// Blocks already frozen or thawing an earlier ice keep their role and place.
+				neighborList.RemoveAll(idx => BlockDatas[idx].BlockType != eBlockType.None);
 				if (neighborList.Count > 0)
 				{
 					iceData.BlockType = eBlockType.Ice;

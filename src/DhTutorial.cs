@@ -106,11 +106,12 @@ namespace Zensator.DinoHatchery
 
                 var isAnswer = false;
 
-                // Both branches break after the first element. That element may be qb itself, and
-                // comparing qb with itself is always a match, so the result depends on the set's
-                // iteration order.
+                // qb itself is skipped, so the other block is judged against qb; both branches
+                // break after it.
                 foreach (var q in selectQuizBlocks)
                 {
+                    if (q == qb)
+                        continue;
                     if (q.IsAnswer(qb))
                     {
                         JSoundManager.Instance.PlayEffectSync("CorrectAnswer2", 0.9f, 0);

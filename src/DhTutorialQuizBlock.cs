@@ -24,6 +24,7 @@ namespace Zensator.DinoHatchery
         {
             _rotateY = false;
             _deltaTime = 0f;
+            transform.rotation = Quaternion.identity;
             Selected.SetActive(false);
             Front.SetActive(true);
             Back.SetActive(false);

@@ -215,11 +215,11 @@ namespace UnityEngine
             }
         }
 
-        public void SetAsFirstSibling()
+        public void SetAsLastSibling()
         {
             if (_parent is null) return;
             _parent._children.Remove(this);
-            _parent._children.Insert(0, this);
+            _parent._children.Add(this);
         }
     }
 

@@ -1,3 +1,4 @@
+using System.Globalization;
 using Xunit;
 using Zensator.DinoHatchery;
 
@@ -39,14 +40,23 @@ namespace Tests
         }
 
         [Fact]
-        public void DecimalQuestionMakesItsSumAsAnswer()
+        public void DecimalQuestionMakesItsSumAsAnswerWhereACommaIsTheDecimalMark()
         {
-            var (question, answer) = make(eQuestionType.Df, "1.5+0.3");
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var (question, answer) = make(eQuestionType.Df, "1.5+0.3");
 
-            Assert.Equal((1, 5), question.IntValue1);
-            Assert.Equal(1.8f, answer.FloatValue.Item1);
-            Assert.Equal("1", answer.LeftWord);
-            Assert.Equal("8", answer.RightWord);
+                Assert.Equal((1, 5), question.IntValue1);
+                Assert.Equal(1.8f, answer.FloatValue.Item1);
+                Assert.Equal("1", answer.LeftWord);
+                Assert.Equal("8", answer.RightWord);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 using Zensator;
@@ -34,6 +35,7 @@ namespace Tests
             Assert.All(game.Blocks, b => Assert.False(b.IsBack));
             Assert.Equal("식과 답을 연결하세요.", DhRoot.Instance.StageQuiz.QuestionRoot.GetComponentInChildren<UnityEngine.UI.Text>().text);
             Assert.Equal("4 : 59", game.Main.GuiSetting.Timer.text);
+            Assert.Equal(0, typeof(DhStageQuiz).GetField("_quizIndex", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(DhRoot.Instance.StageQuiz));
             game.NoErrors();
         }
 
@@ -122,6 +124,48 @@ namespace Tests
             game.Run($"click {game.Path(ice)} OnClick_Item");
             Assert.True(ice.IsSelected);
             game.NoErrors();
+        }
+
+        [Fact]
+        public void TwoIceBlocksKeepTheirNeighboursAndAPairToThawThem()
+        {
+            var game = new Game();
+            game.ChooseStage(6, 1);
+            DhNetDataCenter.SubStage = 4;
+            var netData = DhNetDataCenter.Quizzes.First(q => q.Grade == eGrade.Es6 && q.Stage == 1);
+            for (int seed = 1; seed <= 20; seed++)
+            {
+                Random.InitState(seed);
+                DhNetData_Quiz.CopyAndShuffleBlockTexts(eGrade.Es6, 1);
+                var blocks = new DhStageQuizData(netData).BlockDatas;
+                System.Func<int, int[]> beside = k => new[] { k - 4, k + 4, k % 4 > 0 ? k - 1 : -1, k % 4 < 3 ? k + 1 : -1 }.Where(n => n >= 0 && n < 16).ToArray();
+                for (int k = 0; k < 16; k++)
+                {
+                    if (blocks[k].BlockType == eBlockType.Ice)
+                        Assert.Contains(beside(k), n => blocks[n].BlockType == eBlockType.IceNeighbor
+                            && blocks.Any(o => o.BlockType != eBlockType.Ice && DhStageQuizData.Compare(blocks[n], o)));
+                    if (blocks[k].BlockType == eBlockType.IceNeighbor)
+                        Assert.Contains(beside(k), n => blocks[n].BlockType == eBlockType.Ice);
+                }
+            }
+        }
+
+        [Fact]
+        public void APooledEffectWaitsWhilePausedAndTrailsAgainWhenReused()
+        {
+            var game = new Game();
+            var effects = DhEffectManager.Instance;
+            new GameObject("Trail").AddComponent<TrailRenderer>().transform.SetParent(effects.Prefabs.ResultWin.transform);
+            var effect = effects.Add<DhEffectBase>(effects.Prefabs.ResultWin);
+            effect.Pause();
+            game.Wait(2f);
+            Assert.True(effect.gameObject.activeSelf);
+            effect.Continue();
+            game.Wait(2f);
+            Assert.False(effect.gameObject.activeSelf);
+
+            Assert.Same(effect, effects.Add<DhEffectBase>(effects.Prefabs.ResultWin));
+            Assert.True(effect.GetComponentInChildren<TrailRenderer>().emitting);
         }
 
         [Fact]
