@@ -62,7 +62,7 @@ namespace Zensator.DinoHatchery
         /// <summary>
         /// Nine stages. The entries stay null until Awake fills them.
         /// </summary>
-        public NStageSetting[] StageSetting = new NStageSetting[9];
+        public NStageSetting[] StageSetting = new NStageSetting[DhNetDataCenter.MaxSubStage];
 
         //ui
         public GameObject Paint;
@@ -79,7 +79,7 @@ namespace Zensator.DinoHatchery
             DhNetDataCenter.InitDatas();
 
             //stage
-            for (int i = 0; i < 9; i++)
+            for (int i = 0; i < DhNetDataCenter.MaxSubStage; i++)
             {
                 // Stage 0 has no special blocks, stages 1–2 add traps, and stages 3–8 add traps
                 // and ice. Shuffle is never enabled.

@@ -65,7 +65,7 @@ namespace Zensator.DinoHatchery
 			/// <summary>
 			/// Needs at least MaxSubStage (9) entries, since the selection handlers index all nine.
 			/// </summary>
-			public DhSubStageInfo[] StageInfos = new DhSubStageInfo[9];
+			public DhSubStageInfo[] StageInfos = new DhSubStageInfo[DhNetDataCenter.MaxSubStage];
 		}
 		public NSetting		Setting		= new NSetting();
 		public NLoginInfo	LoginInfo	= new NLoginInfo();

@@ -114,7 +114,7 @@ namespace Zensator.DinoHatchery
         //**************************************************
         public override void OnEnable()
         {
-            JSoundManager.Instance.PlayBGM("Casual Game Music 03", loop: true);
+            JSoundManager.Instance.PlayBGM(DhBase.InGameBGMName, loop: true);
 
             base.OnEnable();
 
@@ -178,7 +178,7 @@ namespace Zensator.DinoHatchery
             var isSuccess = false;
             if (StageQuiz.CheckQuizAnswer(out isSuccess))
             {
-                JSoundManager.Instance.PlayEffectSync("CorrectAnswer2");
+                JSoundManager.Instance.PlayEffectSync(DhBase.AnswerSoundFileName);
 
                 // 正解ならランダムシャッフルのパフォーマンスを抑えるためにタイマーをリセットしておく
                 _randomShuffleDelay = 0.0f;
@@ -232,13 +232,11 @@ namespace Zensator.DinoHatchery
                         _randomShuffleDelay = 0.0f;
 
                         // 正解したらフィーバーゲージを加算
-                        const float comboBonusRate = 0.03f;
-                        const float maxComboBonusRate = 0.2f;
                         // For a correct answer outside fever, the gauge gains 0.12 plus 0.03 for
                         // each combo beyond the first, with the bonus capped at 0.2. Example:
                         // combo 4 adds 0.12 + 0.09 = 0.21. From combo 8 on, every answer adds
                         // 0.32.
-                        Fever.Rate += NFever.BaseBonusRate + UnityEngine.Mathf.Min(0 < Fever.Combo ? comboBonusRate * (Fever.Combo - 1) : 0, maxComboBonusRate);
+                        Fever.Rate += NFever.BaseBonusRate + UnityEngine.Mathf.Min(0 < Fever.Combo ? NFever.ComboBonusRate * (Fever.Combo - 1) : 0, NFever.MaxComboBonusRate);
 
                         // フィーバー状態に移行
                         if (1.0f <= Fever.Rate)
@@ -291,7 +289,7 @@ namespace Zensator.DinoHatchery
                 // isSuccess false changes nothing here.
                 if (isSuccess)
                 {
-                    JSoundManager.Instance.PlayEffectSync("WrongBlock");
+                    JSoundManager.Instance.PlayEffectSync(DhBase.WrongBlockSoundFileName);
 
                     // ランダムシャッフルの遅延をリセット
                     _randomShuffleDelay = 0.0f;
@@ -584,7 +582,7 @@ namespace Zensator.DinoHatchery
         //**************************************************
         public void OnClick_Lobby()
         {
-            JSoundManager.Instance.PlayEffectSync("ButtonClick");
+            JSoundManager.Instance.PlayEffectSync(DhBase.ButtonClickSoundFileName);
 
             // もしポーズ中に押された場合は、SEのみ再生したいのでここで初期化
             UnityEngine.Time.timeScale = 1.0f;
@@ -610,7 +608,7 @@ namespace Zensator.DinoHatchery
         {
             if (true != GuiSetting.DhScene_Result.IsSelectButton())
             {
-                JSoundManager.Instance.PlayEffectSync("ButtonClick");
+                JSoundManager.Instance.PlayEffectSync(DhBase.ButtonClickSoundFileName);
             }
 
             // もしポーズ中に押された場合は、SEのみ再生したいのでここで初期化
@@ -623,7 +621,7 @@ namespace Zensator.DinoHatchery
             GuiSetting.PausePopup.SetActive(false);
             // The sub-stage panel is filled from exactly nine entries of the grade and stage that
             // were last played. Stage is 1-based.
-            for (int i = 0; i < 9; i++)
+            for (int i = 0; i < DhNetDataCenter.MaxSubStage; i++)
             {
                 DhRoot.Instance.Manager.Scene_Lobby.SubStage.StageInfos[i].InitInfo(DhNetDataCenter.StageInfos[(int)DhNetDataCenter.Grade, DhNetDataCenter.Stage - 1, i]);
             }
@@ -639,7 +637,7 @@ namespace Zensator.DinoHatchery
         //**************************************************
         public void OnClick_Help()
         {
-            JSoundManager.Instance.PlayEffectSync("ButtonClick");
+            JSoundManager.Instance.PlayEffectSync(DhBase.ButtonClickSoundFileName);
             // Help and pause freeze Unity's timeScale, which Time.deltaTime follows, so the game
             // timers stop too. DOTween tweens that ignore time scale keep playing.
             UnityEngine.Time.timeScale = 0.0f;
@@ -651,7 +649,7 @@ namespace Zensator.DinoHatchery
         //**************************************************
         public void OnClick_PauseGame()
         {
-            JSoundManager.Instance.PlayEffectSync("ButtonClick");
+            JSoundManager.Instance.PlayEffectSync(DhBase.ButtonClickSoundFileName);
             UnityEngine.Time.timeScale = 0.0f;
             GuiSetting.PausePopup.SetActive(true);
         }
@@ -661,7 +659,7 @@ namespace Zensator.DinoHatchery
         //**************************************************
         public void Onclick_Continue()
         {
-            JSoundManager.Instance.PlayEffectSync("ButtonClick");
+            JSoundManager.Instance.PlayEffectSync(DhBase.ButtonClickSoundFileName);
             // Both popups share this resume, so closing either one restores timeScale 1.
             UnityEngine.Time.timeScale = 1.0f;
             if (GuiSetting.PausePopup.activeSelf)

@@ -132,7 +132,7 @@ namespace Zensator.DinoHatchery
         /// </summary>
         public void OnClick_Exit()
         {
-            JSoundManager.Instance.PlayEffectSync("ButtonClick", 0.9f);
+            JSoundManager.Instance.PlayEffectSync(DhBase.ButtonClickSoundFileName, 0.9f);
             
             if (_isSelect)
             {
@@ -145,7 +145,7 @@ namespace Zensator.DinoHatchery
 
         public void OnClick_Rank()
         {
-            JSoundManager.Instance.PlayEffectSync("ButtonClick", 0.9f);
+            JSoundManager.Instance.PlayEffectSync(DhBase.ButtonClickSoundFileName, 0.9f);
             
             if (_isSelect)
             {
@@ -158,7 +158,7 @@ namespace Zensator.DinoHatchery
 
         public void OnClick_Replay()
         {
-            JSoundManager.Instance.PlayEffectSync("ButtonClick", 0.9f);
+            JSoundManager.Instance.PlayEffectSync(DhBase.ButtonClickSoundFileName, 0.9f);
             
             if (_isSelect)
             {

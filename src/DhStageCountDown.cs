@@ -64,7 +64,7 @@ namespace Zensator.DinoHatchery
                             // change.
                             if(nowSecond != _prevSecond)
                             {
-                                JSoundManager.Instance.PlayEffectSync(0 < nowSecond ? "CountDown" : "Start", 0.9f);
+                                JSoundManager.Instance.PlayEffectSync(0 < nowSecond ? DhBase.CountDownSoundFileName : DhBase.StartSoundFileName, 0.9f);
                                 DurationText.transform.DOKill(true);
                                 DurationText.transform.localScale = Vector3.one;
                                 if(0 < nowSecond)

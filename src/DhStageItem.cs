@@ -37,13 +37,13 @@ namespace Zensator.DinoHatchery
         public void Awake()
         {
             // Registers for later game starts and runs the reset once now for the first round.
-            JEventHandler.RegisterEvent("OnMainGameStart", OnMainGameStart);
+            JEventHandler.RegisterEvent(DhScene_MainGame.OnMainGameStart, OnMainGameStart);
             OnMainGameStart();
         }
 
         public void OnDestroy()
         {
-            JEventHandler.UnregisterEvent("OnMainGameStart");
+            JEventHandler.UnregisterEvent(DhScene_MainGame.OnMainGameStart);
             EffectRoot?.SetActive(false);
         }
 
@@ -76,7 +76,7 @@ namespace Zensator.DinoHatchery
 
         public void OnSelectItem(int index)
         {
-            JSoundManager.Instance.PlayEffectSync("ItemClick", 0.9f);
+            JSoundManager.Instance.PlayEffectSync(DhBase.ItemClickSoundFileName, 0.9f);
             
             if (!DhStageQuizBlock.s_canClick)
             {

@@ -137,7 +137,7 @@ namespace Zensator.DinoHatchery
                         if (rot.y <= EndRotY)
                         {
                             _easeDelay = 0;
-                            rot.y = EndRotY * 1f;
+                            rot.y = EndRotY;
                             RunFront = false;
                             _reverseBlockSE.Stop();
                             if (_useCompleteReverseEvent)
@@ -152,7 +152,7 @@ namespace Zensator.DinoHatchery
                         {
                             if (FontRoot.activeSelf == false)
                             {
-                                JSoundManager.Instance.PlayEffectSync("ReverseBlock");
+                                JSoundManager.Instance.PlayEffectSync(DhBase.ReverseBlockSoundFileName);
                                 FontRoot.SetActive(true);
                             }
                             if (BackObj.gameObject.activeSelf)
@@ -178,7 +178,7 @@ namespace Zensator.DinoHatchery
                             _easeDelay = 0;
                             // Snapped to exactly 180 degrees, so IsBack and the angle agree once
                             // the flip is done.
-                            rot.y = 180f * 1f;
+                            rot.y = StartRotY;
                             _reverseBlockSE.Stop();
                             if (_useCompleteReverseEvent)
                             {
@@ -190,7 +190,7 @@ namespace Zensator.DinoHatchery
                         {
                             if (FontRoot.activeSelf)
                             {
-                                JSoundManager.Instance.PlayEffectSync("ReverseBlock");
+                                JSoundManager.Instance.PlayEffectSync(DhBase.ReverseBlockSoundFileName);
                                 FontRoot.SetActive(false);
                             }
                             if (false == BackObj.gameObject.activeSelf)

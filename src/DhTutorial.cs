@@ -114,7 +114,7 @@ namespace Zensator.DinoHatchery
                         continue;
                     if (q.IsAnswer(qb))
                     {
-                        JSoundManager.Instance.PlayEffectSync("CorrectAnswer2", 0.9f, 0);
+                        JSoundManager.Instance.PlayEffectSync(DhBase.AnswerSoundFileName, 0.9f, 0);
                         isAnswer = true;
                         q.Turn();
                         qb.Turn();
@@ -122,7 +122,7 @@ namespace Zensator.DinoHatchery
                     }
                     else
                     {
-                        JSoundManager.Instance.PlayEffectSync("WrongBlock", 0.9f, 0);
+                        JSoundManager.Instance.PlayEffectSync(DhBase.WrongBlockSoundFileName, 0.9f, 0);
                         q.Shake();
                         qb.Shake();
                         break;
