@@ -24,7 +24,7 @@ namespace Zensator.DinoHatchery
         public string LeftWord;
         public string RightWord;
         public int Value1;                          // 정답값
-        public (int fisrt, int second) IntValue1;
+        public (int first, int second) IntValue1;
         public int Value2;                          // 문제값
         public (int, int) IntValue2;
         public (float, float) FloatValue;

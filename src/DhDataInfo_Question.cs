@@ -23,17 +23,17 @@ namespace Zensator.DinoHatchery
 
         // Splits Question at the first operator found in DhRoot.Separator, with spaces removed on
         // both sides. It then fills both block datas. When isAnswer is false, the answer is
-        // shifted by a random amount so it is wrong. Example: "12 + 7" gives left "12", rigth "7"
+        // shifted by a random amount so it is wrong. Example: "12 + 7" gives left "12", right "7"
         // and '+'.
         public void MakeAnswerText(ref DhBlockData questionBlockData, ref DhBlockData answerBlockData, bool isAnswer = true)
         {
             var separator = ' ';
             var left = "";
-            var rigth = "";
+            var right = "";
             var found = false;
 
             // Only the first operator splits the text. Everything after it, including more
-            // operators, goes into rigth. An operator at the first non-space position is taken as
+            // operators, goes into right. An operator at the first non-space position is taken as
             // the split, so a leading '-' leaves left empty.
             for (int i = 0; i < Question.Length; ++i)
             {
@@ -56,7 +56,7 @@ namespace Zensator.DinoHatchery
                                 continue;
                             }
 
-                            rigth += Question[i];
+                            right += Question[i];
                         }
 
                         found = true;
@@ -83,12 +83,12 @@ namespace Zensator.DinoHatchery
             {
                 QuestionType = QuestionType,
                 LeftWord = left,
-                RightWord = rigth,
+                RightWord = right,
                 Separator = separator,
             };
 
             // Question is rewritten without spaces, so a later call parses the compact form.
-            Question = left + separator + rigth;
+            Question = left + separator + right;
             switch (separator)
             {
                 case '+'://Add
@@ -121,21 +121,21 @@ namespace Zensator.DinoHatchery
             {
                 case eQuestionType.Int:
                     // For Int, IntValue1 holds both operands rather than a fraction.
-                    questionBlockData.IntValue1 = (left.ToInt(), rigth.ToInt());
+                    questionBlockData.IntValue1 = (left.ToInt(), right.ToInt());
 
                     if (isAnswer)
                     {
                         // The answer is stored as (value, 1) so FractionToString prints only the
                         // number. With '÷' the division is integer division, and a zero divisor
                         // throws DivideByZeroException.
-                        answerBlockData.IntValue1 = (DhUtil.CalculateInt(questionBlockData.IntValue1.fisrt, questionBlockData.IntValue1.second, separator), 1);
+                        answerBlockData.IntValue1 = (DhUtil.CalculateInt(questionBlockData.IntValue1.first, questionBlockData.IntValue1.second, separator), 1);
                     }
                     else
                     {
                         // Range(int, int) excludes its maximum, so 1 to 9 is added and the result
                         // never equals the correct answer. Example: 12+7 gives 20 to 28.
                         int random = UnityEngine.Random.Range(1, 10);
-                        answerBlockData.IntValue1 = (DhUtil.CalculateInt(questionBlockData.IntValue1.fisrt, questionBlockData.IntValue1.second, separator) + random, 1);
+                        answerBlockData.IntValue1 = (DhUtil.CalculateInt(questionBlockData.IntValue1.first, questionBlockData.IntValue1.second, separator) + random, 1);
                     }
                     break;
                 // Each operand may be a mixed number (whole part in Value1/Value2 and (num, den)
@@ -143,11 +143,11 @@ namespace Zensator.DinoHatchery
                 case eQuestionType.Vf:
                     var leftmixLV = 0;
                     var leftmixRV = 0;
-                    var leftmixRIghtLV = 1;
+                    var leftmixRightLV = 1;
 
                     var rightmixLV = 0;
                     var rightmixRV = 0;
-                    var rightmixRIghtLV = 1;
+                    var rightmixRightLV = 1;
 
                     string mixLV, mixRV;
                     string LV, RV;
@@ -159,10 +159,10 @@ namespace Zensator.DinoHatchery
                         {
                             leftmixLV = mixLV.ToInt();
                             leftmixRV = LV.ToInt();
-                            leftmixRIghtLV = RV.ToInt();
+                            leftmixRightLV = RV.ToInt();
 
                             questionBlockData.Value1 = leftmixLV;
-                            questionBlockData.IntValue1 = (leftmixRV, leftmixRIghtLV);
+                            questionBlockData.IntValue1 = (leftmixRV, leftmixRightLV);
                             isLeftMixed = true;
                         }
                     }
@@ -174,9 +174,9 @@ namespace Zensator.DinoHatchery
                         if (DhUtil.IsFraction(out LV, out RV, left, splitter))
                         {
                             leftmixRV = LV.ToInt();
-                            leftmixRIghtLV = RV.ToInt();
+                            leftmixRightLV = RV.ToInt();
 
-                            questionBlockData.IntValue1 = (leftmixRV, leftmixRIghtLV);
+                            questionBlockData.IntValue1 = (leftmixRV, leftmixRightLV);
                         }
                         else
                         {
@@ -186,17 +186,17 @@ namespace Zensator.DinoHatchery
                     }
 
                     var isRightMixed = false;
-                    if (DhUtil.IsMixedFraction(out mixLV, out mixRV, in rigth))
+                    if (DhUtil.IsMixedFraction(out mixLV, out mixRV, in right))
                     {
                         splitter = '/';
                         if (DhUtil.IsFraction(out LV, out RV, mixRV, splitter))
                         {
                             rightmixLV = mixLV.ToInt();
                             rightmixRV = LV.ToInt();
-                            rightmixRIghtLV = RV.ToInt();
+                            rightmixRightLV = RV.ToInt();
 
                             questionBlockData.Value2 = rightmixLV;
-                            questionBlockData.IntValue2 = (rightmixRV, rightmixRIghtLV);
+                            questionBlockData.IntValue2 = (rightmixRV, rightmixRightLV);
                             isRightMixed = true;
                         }
                     }
@@ -204,16 +204,16 @@ namespace Zensator.DinoHatchery
                     if (!isRightMixed)
                     {
                         splitter = '/';
-                        if (DhUtil.IsFraction(out LV, out RV, rigth, splitter))
+                        if (DhUtil.IsFraction(out LV, out RV, right, splitter))
                         {
                             rightmixRV = LV.ToInt();
-                            rightmixRIghtLV = RV.ToInt();
+                            rightmixRightLV = RV.ToInt();
 
-                            questionBlockData.IntValue2 = (rightmixRV, rightmixRIghtLV);
+                            questionBlockData.IntValue2 = (rightmixRV, rightmixRightLV);
                         }
                         else
                         {
-                            rightmixRV = rigth.ToInt();
+                            rightmixRV = right.ToInt();
                             questionBlockData.IntValue2 = (rightmixRV, 1);
                         }
                     }
@@ -228,11 +228,11 @@ namespace Zensator.DinoHatchery
                         answerBlockData.IntValue1 = (tempData.second, tempData.third);
 
                         // A denominator of 1 means the result is whole. The whole part is folded
-                        // into fisrt and the type becomes Int. Example: 1/2+1/2 gives (1, 0, 1),
-                        // so fisrt = 0 + 1*1 = 1.
+                        // into first and the type becomes Int. Example: 1/2+1/2 gives (1, 0, 1),
+                        // so first = 0 + 1*1 = 1.
                         if (1 == answerBlockData.IntValue1.second)
                         {
-                            answerBlockData.IntValue1.fisrt += answerBlockData.Value1 * answerBlockData.IntValue1.second;
+                            answerBlockData.IntValue1.first += answerBlockData.Value1 * answerBlockData.IntValue1.second;
                             answerBlockData.QuestionType = eQuestionType.Int;
                         }
                     }
@@ -242,7 +242,7 @@ namespace Zensator.DinoHatchery
                         // calculating. Example: 1/4+1/4 with random 2 is computed as 3/4+1/4.
                         int random = UnityEngine.Random.Range(1, 10);
 
-                        var tempData = DhUtil.CalculateFraction(questionBlockData.Value1, (random + questionBlockData.IntValue1.fisrt, questionBlockData.IntValue1.second), questionBlockData.Value2
+                        var tempData = DhUtil.CalculateFraction(questionBlockData.Value1, (random + questionBlockData.IntValue1.first, questionBlockData.IntValue1.second), questionBlockData.Value2
                             , questionBlockData.IntValue2, separator);
 
                         answerBlockData.Value1 = tempData.first;
@@ -251,7 +251,7 @@ namespace Zensator.DinoHatchery
 
                         if (1 == answerBlockData.IntValue1.second)
                         {
-                            answerBlockData.IntValue1.fisrt += answerBlockData.Value1 * answerBlockData.IntValue1.second;
+                            answerBlockData.IntValue1.first += answerBlockData.Value1 * answerBlockData.IntValue1.second;
                             answerBlockData.QuestionType = eQuestionType.Int;
                         }
                     }
@@ -265,9 +265,9 @@ namespace Zensator.DinoHatchery
                     }
 
                     float rightDF;
-                    if (!float.TryParse(rigth, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out rightDF))
+                    if (!float.TryParse(right, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out rightDF))
                     {
-                        Debug.LogError("QuestionType: Df [" + rigth + "] Error!!");
+                        Debug.LogError("QuestionType: Df [" + right + "] Error!!");
                         return;
                     }
 
@@ -286,13 +286,13 @@ namespace Zensator.DinoHatchery
                     }
 
                     splitter = '.';
-                    if (DhUtil.IsFraction(out tempIntLeft, out tempIntRight, rigth, splitter))
+                    if (DhUtil.IsFraction(out tempIntLeft, out tempIntRight, right, splitter))
                     {
                         questionBlockData.IntValue2 = (tempIntLeft.ToInt(), tempIntRight.ToInt());
                     }
                     else
                     {
-                        questionBlockData.IntValue2 = (rigth.ToInt(), 0);
+                        questionBlockData.IntValue2 = (right.ToInt(), 0);
                     }
 
                     questionBlockData.FloatValue = (leftDF, rightDF);
@@ -300,12 +300,12 @@ namespace Zensator.DinoHatchery
                     string answer = "";
                     if (isAnswer)
                     {
-                        var test = DhUtil.CalculateFloat(leftDF, rightDF, separator);
+                        var result = DhUtil.CalculateFloat(leftDF, rightDF, separator);
                         // Rounding to two places limits the digits that appear in the answer text.
-                        test = (float)System.Math.Round(test, 2);
-                        answer = test.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                        result = (float)System.Math.Round(result, 2);
+                        answer = result.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
-                        answerBlockData.FloatValue = (test, 0);
+                        answerBlockData.FloatValue = (result, 0);
                     }
                     else
                     {
@@ -313,18 +313,18 @@ namespace Zensator.DinoHatchery
                         // 0.3 gives 1.8.
                         var rnd = UnityEngine.Random.Range(1, 10) * 0.1f;
 
-                        var test = DhUtil.CalculateFloat(leftDF, rightDF, separator);
-                        test = (float)System.Math.Round(test, 2);
-                        test += rnd;
-                        test = (float)System.Math.Round(test, 2);
+                        var result = DhUtil.CalculateFloat(leftDF, rightDF, separator);
+                        result = (float)System.Math.Round(result, 2);
+                        result += rnd;
+                        result = (float)System.Math.Round(result, 2);
 
-                        answer = test.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                        answer = result.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
-                        answerBlockData.FloatValue = (test, 0);
+                        answerBlockData.FloatValue = (result, 0);
                     }
 
-                    var tempAsnswerLeft = "";
-                    var tempAsnwerRight = "";
+                    var tempAnswerLeft = "";
+                    var tempAnswerRight = "";
  
 
                     // The answer text is split at '.' into LeftWord and RightWord. A whole value
@@ -335,47 +335,47 @@ namespace Zensator.DinoHatchery
                         {
                             for(int j =0; j < i; ++j)
                             {
-                                tempAsnswerLeft += answer[j];
+                                tempAnswerLeft += answer[j];
                             }
 
                             for (int j = i + 1; j < answer.Length; ++j)
                             {
-                                tempAsnwerRight += answer[j];
+                                tempAnswerRight += answer[j];
                             }
 
-                            answerBlockData.LeftWord = tempAsnswerLeft;
-                            answerBlockData.RightWord = tempAsnwerRight;
+                            answerBlockData.LeftWord = tempAnswerLeft;
+                            answerBlockData.RightWord = tempAnswerRight;
                             break;
                         }
                     }
 
                     // With no '.', the whole text is the integer part.
-                    if(string.IsNullOrEmpty(tempAsnswerLeft))
+                    if(string.IsNullOrEmpty(tempAnswerLeft))
                     {
-                        tempAsnswerLeft = answer;
+                        tempAnswerLeft = answer;
                     }
                     
-                    var test1 = 0;
-                    for(int i =0; i < tempAsnwerRight.Length; ++i)
+                    var zeroCount = 0;
+                    for(int i =0; i < tempAnswerRight.Length; ++i)
                     {
-                        if(tempAsnwerRight[i] == '0')
+                        if(tempAnswerRight[i] == '0')
                         {
-                            test1 += 1;
+                            zeroCount += 1;
                         }
                     }
 
                     // If every fractional digit is zero, or there are none, the answer becomes Int
                     // (whole, 0). Example: "4" has an empty right part, so 0 >= 0.
-                    if(test1 >= tempAsnwerRight.Length)
+                    if(zeroCount >= tempAnswerRight.Length)
                     {
                         answerBlockData.QuestionType = eQuestionType.Int;
 
-                        answerBlockData.IntValue1 = (tempAsnswerLeft.ToInt(), 0);
+                        answerBlockData.IntValue1 = (tempAnswerLeft.ToInt(), 0);
                     }
                     else
                     {
                         // Example: "2.75" gives (2, 75).
-                        answerBlockData.IntValue1 = (tempAsnswerLeft.ToInt(), tempAsnwerRight.ToInt());
+                        answerBlockData.IntValue1 = (tempAnswerLeft.ToInt(), tempAnswerRight.ToInt());
                     }
                     break;    
             }
@@ -391,8 +391,8 @@ namespace Zensator.DinoHatchery
         public static bool IsMixedFraction(out string lv, out string rv, in string word)
         {
             ref readonly var resultWord = ref word;
-            char spilter = ')';
-            if (IsFraction(out lv, out rv, in resultWord, in spilter))
+            char splitter = ')';
+            if (IsFraction(out lv, out rv, in resultWord, in splitter))
             {
                 var leftWord = lv;
                 lv = "";

@@ -90,7 +90,7 @@ namespace Zensator.DinoHatchery
             else
             {
                 var tweener = _rectTransform.DOAnchorPosY(0f, 1f).SetEase(Ease.OutBack);
-                tweener.onComplete += no;
+                tweener.onComplete += showGuideInTutorial;
             }
         }
 
@@ -98,7 +98,7 @@ namespace Zensator.DinoHatchery
         /// Shows the guide only if the lobby tutorial popup exists and is open when the slide up
         /// ends.
         /// </summary>
-        private void no()
+        private void showGuideInTutorial()
         {
             if(null != DhScene_Lobby.Instance.Setting.Popup_Tutorial 
                 && DhScene_Lobby.Instance.Setting.Popup_Tutorial.activeSelf)

@@ -175,8 +175,8 @@ namespace Zensator.DinoHatchery
         //**************************************************
         public bool CheckQuizAnswer()
         {
-            var isSuccess = false;
-            if (StageQuiz.CheckQuizAnswer(out isSuccess))
+            var isWrong = false;
+            if (StageQuiz.CheckQuizAnswer(out isWrong))
             {
                 JSoundManager.Instance.PlayEffectSync(DhBase.AnswerSoundFileName);
 
@@ -274,7 +274,7 @@ namespace Zensator.DinoHatchery
                         // クイズブロックを更新
                         StageQuiz.BuildNextBlocks();
                         // クリック可能に
-                        if (false.Equals(State.IsCorretionTimer))
+                        if (false.Equals(State.IsCorrectionTimer))
                         {
                             DhStageQuizBlock.s_canClick = true;
                         }
@@ -285,9 +285,9 @@ namespace Zensator.DinoHatchery
             }
             else
             {
-                // A false return with isSuccess true counts as a wrong answer. A false return with
-                // isSuccess false changes nothing here.
-                if (isSuccess)
+                // A false return with isWrong true counts as a wrong answer. A false return with
+                // isWrong false changes nothing here.
+                if (isWrong)
                 {
                     JSoundManager.Instance.PlayEffectSync(DhBase.WrongBlockSoundFileName);
 
@@ -422,7 +422,7 @@ namespace Zensator.DinoHatchery
         {
             // Both pause flags stop the countdown and the shuffle timer, but the score lerp and
             // the tracking gauge still advance.
-            var deltaTime = State.IsStopTimer || State.IsCorretionTimer ? 0.0f : DeltaTime;
+            var deltaTime = State.IsStopTimer || State.IsCorrectionTimer ? 0.0f : DeltaTime;
             State.Timer = UnityEngine.Mathf.Max(State.Timer - deltaTime, 0.0f);
             // Once the result screen is active, neither the timeout nor the shuffle runs, so
             // ShowResultPopup is not called again every frame.
@@ -479,7 +479,7 @@ namespace Zensator.DinoHatchery
             // 連続正解のコンボ
             if (Fever.IsCombo)
             {
-                Fever.ComboDelay += State.IsCorretionTimer ? 0.0f : DeltaTime;
+                Fever.ComboDelay += State.IsCorrectionTimer ? 0.0f : DeltaTime;
                 // フェードアウト演出
                 var alpha = UnityEngine.Mathf.Max((NFever.ComboRemainTime - Fever.ComboDelay) / NFever.ComboRemainTime, 0.0f);
                 var color = GuiSetting.ComboImage.color;
@@ -509,7 +509,7 @@ namespace Zensator.DinoHatchery
                 if (Fever.IsFever)
                 {
                     // フィーバー時間で減少
-                    Fever.BaseDelay += State.IsCorretionTimer ? 0.0f : DeltaTime;
+                    Fever.BaseDelay += State.IsCorrectionTimer ? 0.0f : DeltaTime;
                     // Fever lasts 6 seconds of scaled time, not counting correction time. It then
                     // ends with the gauge emptied to 0, not with it draining.
                     if (NFever.BaseRemainTime < Fever.BaseDelay)
@@ -537,7 +537,7 @@ namespace Zensator.DinoHatchery
                 else
                 {
                     // 時間経過で少しずつ減らす
-                    Fever.ReductionDelay += State.IsCorretionTimer ? 0.0f : DeltaTime;
+                    Fever.ReductionDelay += State.IsCorrectionTimer ? 0.0f : DeltaTime;
                     // Outside fever the gauge loses 0.001 each second, so idling costs 0.06 per
                     // minute.
                     if (NFever.ReductionItv < Fever.ReductionDelay)
@@ -1147,7 +1147,7 @@ namespace Zensator.DinoHatchery
             //**************************************************
             /*! @brief 修正タイマー
              */
-            public bool IsCorretionTimer = false;
+            public bool IsCorrectionTimer = false;
 
             //**************************************************
             /*! @brief スコアの獲得割合

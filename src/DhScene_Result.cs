@@ -97,12 +97,12 @@ namespace Zensator.DinoHatchery
                 {
                     // Failure stars follow the share of correct answers, e.g. 7 of 10 = 0.7 gives
                     // 2 stars, 5 of 10 gives 1, 3 of 10 gives 0.
-                    var precent = (float)mainGame.State.CorrectCount / mainGame.StageQuiz.AllAnswerCount;
-                    if (precent <= 0.3f)
+                    var correctRate = (float)mainGame.State.CorrectCount / mainGame.StageQuiz.AllAnswerCount;
+                    if (correctRate <= 0.3f)
                     {
                         stageInfo.StarCount = 0;
                     }
-                    else if (precent <= 0.65f) 
+                    else if (correctRate <= 0.65f) 
                     {
                         stageInfo.StarCount = 1;
                     }

@@ -85,7 +85,7 @@ namespace Zensator.DinoHatchery
                                 {
                                     DurationText.transform.DOKill(true);
                                 }
-                                DhRoot.Instance.Scene_MainGame.State.IsCorretionTimer = true;
+                                DhRoot.Instance.Scene_MainGame.State.IsCorrectionTimer = true;
                                 DhScene_MainGame.TimeScale = 1f;
                                 DhRoot.Instance.StageQuiz.ReverseAllBlocks(true);
                                 

@@ -127,7 +127,7 @@ namespace Zensator.DinoHatchery
 					_trapColorDelay += 0.015f;
 					// Trap blocks pulse between 0.1 and 0.4 alpha following |cos(t)|, and are
 					// hidden entirely while the correction timer runs.
-					DhStageQuizBlock.TrapBlockAlpha = DhRoot.Instance.Manager.Scene_MainGame.State.IsCorretionTimer ? 0.0f : Mathf.Min(Mathf.Max(Mathf.Abs(Mathf.Cos(_trapColorDelay)), 0.1f), 0.4f);
+					DhStageQuizBlock.TrapBlockAlpha = DhRoot.Instance.Manager.Scene_MainGame.State.IsCorrectionTimer ? 0.0f : Mathf.Min(Mathf.Max(Mathf.Abs(Mathf.Cos(_trapColorDelay)), 0.1f), 0.4f);
 				});
 			}
 		}
@@ -577,7 +577,7 @@ namespace Zensator.DinoHatchery
 			if (false == isFront)
 			{
 				DhStageQuizBlock.s_canClick = false;
-				DhRoot.Instance.Scene_MainGame.State.IsCorretionTimer = true;
+				DhRoot.Instance.Scene_MainGame.State.IsCorrectionTimer = true;
 
 				// Back-side waves start at the top-right corner: column X-1 of row 0 is group 0.
 				int endCount = _prevBlockCountX - 1;
@@ -590,13 +590,13 @@ namespace Zensator.DinoHatchery
 						_stageQuizBlockGroupList[startgroupIx].Add(_blocks[index]);
 					}
 				}
-				var block = _stageQuizBlockGroupList[groupCount - 1];
-				int count = block.Count;
+				var lastGroup = _stageQuizBlockGroupList[groupCount - 1];
+				int count = lastGroup.Count;
 				if (count > 0)
 				{
 					// The last block of the final wave rebuilds the grid if the size changed, then
 					// starts the front-side flip.
-					block[count - 1].OnCompleteReverse = () => 
+					lastGroup[count - 1].OnCompleteReverse = () => 
 					{
 						if (false == isSameBlockCount())
 						{
@@ -621,14 +621,14 @@ namespace Zensator.DinoHatchery
 						_stageQuizBlockGroupList[startgroupIx].Add(_blocks[index]);
 					}
 				}
-				var block = _stageQuizBlockGroupList[groupCount - 1];
-				int count = block.Count;
+				var lastGroup = _stageQuizBlockGroupList[groupCount - 1];
+				int count = lastGroup.Count;
 				if (count > 0)
 				{
-					block[count - 1].OnCompleteReverse = () =>
+					lastGroup[count - 1].OnCompleteReverse = () =>
 					{
 						DhStageQuizBlock.s_canClick = true;
-						DhRoot.Instance.Scene_MainGame.State.IsCorretionTimer = false;
+						DhRoot.Instance.Scene_MainGame.State.IsCorrectionTimer = false;
 
 						_blocks.ForEach(b => { b.StartBlock(); });
 					};
@@ -704,7 +704,7 @@ namespace Zensator.DinoHatchery
 				JUtil.Shuffle(numbers);
 
 				DhStageQuizBlock.s_canClick = false;
-				DhRoot.Instance.Scene_MainGame.State.IsCorretionTimer = true;
+				DhRoot.Instance.Scene_MainGame.State.IsCorrectionTimer = true;
 
 				for (int i = 0; i < shuffleCount; ++i)
 				{
@@ -717,10 +717,10 @@ namespace Zensator.DinoHatchery
 					// with the first.
 					for (int i = 0;i< shuffleCount/2; ++i)
 					{
-						nw(_blocks[numbers[i*2]], _blocks[numbers[i*2 + 1]]);
+						swapBlockData(_blocks[numbers[i*2]], _blocks[numbers[i*2 + 1]]);
                     }
 					if (shuffleCount%2 == 1)
-						nw(_blocks[numbers[0]], _blocks[numbers[shuffleCount - 1]]);
+						swapBlockData(_blocks[numbers[0]], _blocks[numbers[shuffleCount - 1]]);
 
 					JScheduler.Instance.Schedule(0.5f, () =>
 					{
@@ -732,7 +732,7 @@ namespace Zensator.DinoHatchery
 						_blocks[numbers[shuffleCount-1]].OnCompleteReverse = () =>
 						{
 							DhStageQuizBlock.s_canClick = true;
-							DhRoot.Instance.Scene_MainGame.State.IsCorretionTimer = false;
+							DhRoot.Instance.Scene_MainGame.State.IsCorrectionTimer = false;
 
 							_blocks.ForEach(b => { b.StartBlock(); });
 						};
@@ -745,7 +745,7 @@ namespace Zensator.DinoHatchery
         /// Exchanges the data of two blocks, leaving the block objects and their grid places
         /// unchanged.
         /// </summary>
-        internal static void nw(DhStageQuizBlock a, DhStageQuizBlock b)
+        internal static void swapBlockData(DhStageQuizBlock a, DhStageQuizBlock b)
         {
             var temp = a.BlockData;
             a.ChangeBlockData(b.BlockData);

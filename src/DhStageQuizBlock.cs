@@ -1105,9 +1105,9 @@ namespace Zensator.DinoHatchery
             _trapBlockSE.Stop();
             TrapFrameImage.gameObject.SetActive(false);
             TrapBackImage.gameObject.SetActive(false);
-            var rayPos = transform.position;
+            var blockPos = transform.position;
             DhEffectManager.Instance.Add<DhEffectBase>(DhEffectManager.Instance.Prefabs.Click)
-                .transform.position = new Vector3(rayPos.x, rayPos.y, 5f);
+                .transform.position = new Vector3(blockPos.x, blockPos.y, 5f);
         }
 
         /// <summary>

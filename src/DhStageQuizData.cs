@@ -33,7 +33,7 @@ namespace Zensator.DinoHatchery
 			BlockDatas = new DhBlockData[blockCount];
 			var iceProvableQuestions = new List<(DhBlockData,DhBlockData)>();
 
-			int answerCount2 = 0;
+			int pairCount = 0;
 			{
 				for (int i = 0; i < answerCount; i++)
 				{
@@ -157,7 +157,7 @@ namespace Zensator.DinoHatchery
 					}
 				}
 
-				answerCount2 = 0;
+				pairCount = 0;
 
 				var bdList = new List<DhBlockData>();
 				foreach (var bd in BlockDatas)
@@ -179,7 +179,7 @@ namespace Zensator.DinoHatchery
 									if (true == Compare(dataA, dataB))
                                     {
 										bdList[i] = bdList[j] = null;
-										answerCount2++;
+										pairCount++;
 										break;
 									}
 								}
@@ -187,7 +187,7 @@ namespace Zensator.DinoHatchery
 						}
 					}
 				}
-				AnswerCount = UnityEngine.Mathf.Max(netData.AnswerCount, answerCount2);
+				AnswerCount = UnityEngine.Mathf.Max(netData.AnswerCount, pairCount);
 			}
         }
 
@@ -200,33 +200,33 @@ namespace Zensator.DinoHatchery
 			if (a.SeparatorType == b.SeparatorType || (eSeparatorType.None != a.SeparatorType && eSeparatorType.None != b.SeparatorType) || (eSeparatorType.None == a.SeparatorType && eSeparatorType.None == b.SeparatorType))
 				return false;
 
-			DhBlockData xx, qq;
+			DhBlockData expression, result;
 			if (eSeparatorType.None == a.SeparatorType)
 			{
-				xx = b;
-				qq = a;
+				expression = b;
+				result = a;
 			}
 			else
 			{
-				xx = a;
-				qq = b;
+				expression = a;
+				result = b;
 			}
 
-			switch (xx.QuestionType)
+			switch (expression.QuestionType)
 			{
 				case eQuestionType.Int:
-					if (eQuestionType.Int != qq.QuestionType)
+					if (eQuestionType.Int != result.QuestionType)
 						return false;
-					return DhUtil.CalculateInt(xx.IntValue1.Item1, xx.IntValue1.Item2, xx.Separator) == qq.IntValue1.Item1;
+					return DhUtil.CalculateInt(expression.IntValue1.Item1, expression.IntValue1.Item2, expression.Separator) == result.IntValue1.Item1;
 				case eQuestionType.Vf:
-					var replaceValue = DhUtil.CalculateFraction(xx.Value1, xx.IntValue1, xx.Value2, xx.IntValue2, xx.Separator);
-					if (replaceValue.Item1 == qq.Value1 && replaceValue.Item2 == qq.IntValue1.Item1 && replaceValue.Item3 == qq.IntValue1.Item2)
+					var replaceValue = DhUtil.CalculateFraction(expression.Value1, expression.IntValue1, expression.Value2, expression.IntValue2, expression.Separator);
+					if (replaceValue.Item1 == result.Value1 && replaceValue.Item2 == result.IntValue1.Item1 && replaceValue.Item3 == result.IntValue1.Item2)
 						return true;
 					return false;
 				case eQuestionType.Df:
 					// Decimal results are rounded to two places before comparing, so 0.1 + 0.2
 					// counts as 0.3.
-					if ((float)Math.Round(DhUtil.CalculateFloat(xx.FloatValue.Item1, xx.FloatValue.Item2, xx.Separator), 2) == qq.FloatValue.Item1)
+					if ((float)Math.Round(DhUtil.CalculateFloat(expression.FloatValue.Item1, expression.FloatValue.Item2, expression.Separator), 2) == result.FloatValue.Item1)
 						return true;
 					return false;
 				default:

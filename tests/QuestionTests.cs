@@ -23,7 +23,7 @@ namespace Tests
             Assert.Equal(eSeparatorType.Add, question.SeparatorType);
             Assert.Equal((12, 7), question.IntValue1);
             Assert.Equal(eSeparatorType.None, answer.SeparatorType);
-            Assert.Equal(19, answer.IntValue1.fisrt);
+            Assert.Equal(19, answer.IntValue1.first);
         }
 
         [Fact]

@@ -55,9 +55,9 @@ namespace Zensator
 
         public void ClearGroups()
         {
-            foreach (var len in _groupGameObjects.Values)
+            foreach (var groupGo in _groupGameObjects.Values)
             {
-                Destroy(len);
+                Destroy(groupGo);
             }
 
             _groupGameObjects.Clear();
