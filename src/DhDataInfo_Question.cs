@@ -390,9 +390,8 @@ namespace Zensator.DinoHatchery
         /// </summary>
         public static bool IsMixedFraction(out string lv, out string rv, in string word)
         {
-            ref readonly var resultWord = ref word;
             char splitter = ')';
-            if (IsFraction(out lv, out rv, in resultWord, in splitter))
+            if (IsFraction(out lv, out rv, in word, in splitter))
             {
                 var leftWord = lv;
                 lv = "";

@@ -260,7 +260,7 @@ namespace Zensator.DinoHatchery
                     }
 
                     // 卵演出
-                    EggInfo.ChangeTextureAndEggObj((float)State.CorrectCount / (float)StageQuiz.AllAnswerCount);
+                    EggInfo.ChangeTextureAndEggObj((float)State.CorrectCount / StageQuiz.AllAnswerCount);
 
                     // 完全に解いたら勝利
                     if (State.CorrectCount.Equals(StageQuiz.AllAnswerCount))

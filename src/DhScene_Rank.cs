@@ -90,7 +90,7 @@ namespace Zensator.DinoHatchery
         {
             Setting.MyRank.text = rank.ToString();
             Setting.MyScore.text = score.ToString();
-            Setting.MyID.text = id.ToString();
+            Setting.MyID.text = id;
         }
 
         /// <summary>

@@ -53,8 +53,7 @@ namespace Zensator.DinoHatchery
                         var nowSecond = (int)_duration;
                         if(null != DurationText)
                         {
-                            var format    = 0 < nowSecond ? nowSecond.ToString() : "시 작!!";
-                            DurationText.text = format;
+                            DurationText.text = 0 < nowSecond ? nowSecond.ToString() : "시 작!!";
         
                             // The fractional part drives both the fade and the shrink time, so
                             // each digit fades from about 1 to 0 within its second.

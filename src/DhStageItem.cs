@@ -177,21 +177,19 @@ namespace Zensator.DinoHatchery
                 case eItemType.Hint:
                     var stageQuiz = DhRoot.Instance.StageQuiz;
                     stageQuiz.SetHintBlocks(true);
-                    // The delegate reads fields through item; this is the same object as this.
-                    var item = this;
                     _updater = delegate ()
                     {
                         _coolTime -= DhScene_MainGame.DeltaTime;
                         _duration -= DhScene_MainGame.DeltaTime;
 
-                        if(null != item.ItemDurationImage)
+                        if(null != ItemDurationImage)
                         {
-                            item.ItemDurationImage.fillAmount = Mathf.Max(0f, _coolTime / item.CoolTime);
+                            ItemDurationImage.fillAmount = Mathf.Max(0f, _coolTime / CoolTime);
                         }
 
                         if(_duration <= 0f && stageQuiz.IsActiveHint)
                         {
-                            item.EffectRoot.SetActive(false);
+                            EffectRoot.SetActive(false);
                             stageQuiz.SetHintBlocks(false);
                             _duration = 0f;
                         }
