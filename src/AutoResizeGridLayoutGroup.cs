@@ -41,18 +41,18 @@ namespace Zensator.DinoHatchery
                 , _rectTransform.rect.height);
 
             var padding_ltSize = new Vector2(padding.left, padding.top);
-            var padding_trSize = new Vector2(padding.right, padding.bottom);
-            var padding_size = padding_ltSize + padding_trSize + new Vector2(spacing.x * (_xCount - 1)
+            var padding_rbSize = new Vector2(padding.right, padding.bottom);
+            var padding_size = padding_ltSize + padding_rbSize + new Vector2(spacing.x * (_xCount - 1)
                 , spacing.y * (_yCount - 1));
 
-            var durationX = content_size - padding_size;
+            var freeSize = content_size - padding_size;
 
             // Fewer than 5 columns are still sized as 5, and more than 7 as 7. Spacing is still
             // subtracted for the real column count.
             var cellFixedCnt = Mathf.Max(MIN_COL_COUNT, Mathf.Min(_xCount, MAX_COL_COUNT));
-            var durationXValue = durationX.x / cellFixedCnt;
-            var durationYValue = durationXValue * (_textureSize.y / _textureSize.x);
-            var cellSize = new Vector2(durationXValue, durationYValue);
+            var cellWidth = freeSize.x / cellFixedCnt;
+            var cellHeight = cellWidth * (_textureSize.y / _textureSize.x);
+            var cellSize = new Vector2(cellWidth, cellHeight);
 
             this.cellSize = cellSize;
 
